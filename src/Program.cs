@@ -46,7 +46,7 @@ internal class Program
         var id = await service.GetDeviceId();
         await httpCalls.DeleteAgent(id);
     }
-    static async void Run()
+    static async Task Run()
     {
         while (true)
         {
@@ -90,9 +90,8 @@ internal class Program
 
     private static void Main(string[] args)
     {
-        // Run is not awaited. It returns to Main at its first pending await, and ReadKey then
-        // keeps the process open.
-        Run();
+        // Main waits for Run's loop to end, so ReadKey does not take a key that the menu needs.
+        Run().Wait();
 
         Console.ReadKey();
     }

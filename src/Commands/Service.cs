@@ -46,7 +46,7 @@ internal class Service(string serviceFolderName, string serviceName)
     {
         Console.WriteLine(GetPath());
         // Runs the service executable from its own folder, and "&&" skips it when cd fails.
-        Process($"cd \"{GetPath()}\" && {_serviceName}.exe install start");
+        Process($"cd /d \"{GetPath()}\" && {_serviceName}.exe install start");
     }
 
     /// <summary>
@@ -84,10 +84,10 @@ internal class Service(string serviceFolderName, string serviceName)
     }
 
     /// <summary>
-    /// With "&amp;&amp;", SC DELETE runs only if net stop succeeds.
+    /// With "&amp;", SC DELETE runs even when net stop fails because the service is already stopped.
     /// </summary>
     public void UnInstallService()
-        => Process($"net stop {_serviceName} && SC DELETE {_serviceName}");
+        => Process($"net stop {_serviceName} & SC DELETE {_serviceName}");
 
     private string RunPowerShellCommand(string command)
     {

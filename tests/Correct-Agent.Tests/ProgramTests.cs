@@ -13,7 +13,7 @@ public class ProgramTests
         File.Delete("TESTAGENT.txt");
         var run = typeof(Program).GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static)!;
 
-        await Task.Run(() => run.Invoke(null, null)).WaitAsync(TimeSpan.FromSeconds(10));
+        await Task.Run(() => (Task)run.Invoke(null, null)!).WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal("Unrecognized Guid format.", File.ReadAllText("TESTAGENT.txt"));
         Assert.Equal(2, output.ToString().Split("What do you want?").Length - 1);
     }
