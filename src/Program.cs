@@ -30,7 +30,7 @@ internal class Program
 
             // The service is installed only after the server accepts the registration.
             if (await httpCalls.EnableAgent(device)) service.InstallService();
-            else Console.WriteLine($"Error\n");
+            else Console.WriteLine("Error\n");
 
         }
         else
@@ -79,9 +79,9 @@ internal class Program
 
             catch (Exception ex)
             {
-                using FileStream fileStream = File.Create($"TESTAGENT.txt");
+                using FileStream fileStream = File.Create("TESTAGENT.txt");
                 // File.Create overwrites the file, so it holds only the most recent error message.
-                fileStream.Write(Encoding.UTF8.GetBytes($"{ex.Message}"));
+                fileStream.Write(Encoding.UTF8.GetBytes(ex.Message));
 
                 continue;
             }

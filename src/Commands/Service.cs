@@ -64,7 +64,7 @@ internal class Service(string serviceFolderName, string serviceName)
         var processStartInfo = new ProcessStartInfo
         {
             FileName = "powershell.exe",
-            Arguments = $"(Get-WmiObject Win32_ComputerSystemProduct).UUID",
+            Arguments = "(Get-WmiObject Win32_ComputerSystemProduct).UUID",
             RedirectStandardInput = false,
             RedirectStandardOutput = true,
             UseShellExecute = false,
